@@ -686,6 +686,7 @@ namespace KNmLivxdBD
             object AS_DataRequest(string ProviderName, object[] Data);
 
             [OperationContract(Action = "http://kactus/IKNmLivxdWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmLivxdWCF/AS_GetProviderNamesResponse")]
+            [ServiceKnownType(typeof(object[]))]
             object AS_GetProviderNames();
 
             [OperationContract(Action = "http://kactus/IKNmLivxdWCF/AS_GetParams", ReplyAction = "http://kactus/IKNmLivxdWCF/AS_GetParamsResponse")]
