@@ -47,6 +47,8 @@ namespace KNmLivxdBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerFacadeWCF>(valueA, valueB).Channel;
         }
 
@@ -156,7 +158,7 @@ namespace KNmLivxdBD
             object[] arrparams;
             if (!(Data is System.DBNull))
             {
-                arrparams = (object[])Data;
+                arrparams = Data as object[] ?? new object[1] { Data };
             }
             else
             {
@@ -270,6 +272,9 @@ namespace KNmLivxdBD
         /// </summary>
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
+            if (Params is System.DBNull)
+                Params = "";
+
             try
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
@@ -316,13 +321,13 @@ namespace KNmLivxdBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {
@@ -342,7 +347,7 @@ namespace KNmLivxdBD
             }
             else
             {
-                dataIn = (object[])pDataIN;
+                dataIn = pDataIN as object[] ?? new object[1] { pDataIN };
             }
 
             try
@@ -571,13 +576,13 @@ namespace KNmLivxdBD
             {
                 pDataOut = 0;
                 pStError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (TimeoutException ex)
             {
                 pDataOut = 0;
                 pStError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {

@@ -56,8 +56,9 @@ namespace KNmLivxdBD.Tests
 
             object dataOut;
             string error;
-            Assert.Equal(0, facade.ProgramLogin(new object[] { "user" }, out dataOut, out error));
+            Assert.NotEqual(0, facade.ProgramLogin(new object[] { "user" }, out dataOut, out error));
             Assert.False(string.IsNullOrEmpty(error));
+            Assert.NotEqual(0, facade.Procesar(new object[] { "p" }, out dataOut, out error));
         }
 
         [Fact]
@@ -91,7 +92,7 @@ namespace KNmLivxdBD.Tests
         [Fact]
         public void RowDataAndExecuteRequests()
         {
-            object owner = null, param = "";
+            object owner = null, param = DBNull.Value;
             Assert.Equal(new object[] { 7, "fila" }, facade.AS_RowRequest("datos", new object[] { 7, "fila" }, 1, ref owner));
             Assert.Equal(new object[] { "" }, facade.AS_DataRequest("datos", DBNull.Value));
             facade.AS_Execute("datos", "DELETE FROM t", ref param, ref owner);
@@ -144,6 +145,9 @@ namespace KNmLivxdBD.Tests
             string error;
             Assert.Equal(0, facade.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "eva", "SELECT 1" }, dataOut);
+
+            host.Stop();
+            Assert.Throws<COMException>(() => facade.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
         }
 
         [Fact]
