@@ -1,11 +1,8 @@
 using System;
-using System.Linq;
 using KNmLivxdBD.ServiceReference;
 using System.ServiceModel;
-using KNmLivxdBD;
 using System.Runtime.InteropServices;
 using KactusDiscovery;
-using System.ServiceModel.Channels;
 
 namespace KNmLivxdBD
 {
