@@ -3,16 +3,16 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Para conexiones remotas: abre el canal net.tcp hacia el AppServer (valueA = host, valueB = puerto).
+    /// Para conexiones remotas: abre el canal net.tcp hacia el AppServer.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/");
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/");
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }
