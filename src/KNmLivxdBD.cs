@@ -112,7 +112,7 @@ namespace KNmLivxdBD
                 Params = "";
 
             object[] arrparams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 arrparams = (object[])Params;
             }
@@ -303,10 +303,10 @@ namespace KNmLivxdBD
             {
                 g_data_in = p_data_in;
 
-                object[] dataIn1 = (object[])p_data_in;
-                object[] dataOut1;
-                int result = com.ProgramLogin(dataIn1, out dataOut1, out p_txtError);
-                p_data_out = (object)dataOut1;
+                object[] dataIn = (object[])p_data_in;
+                object[] dataOut;
+                int result = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+                p_data_out = dataOut;
 
                 return result;
             }
@@ -349,7 +349,7 @@ namespace KNmLivxdBD
 
             try
             {
-                object[] dataOut = null;
+                object[] dataOut;
                 int result = com.Generic(dataIn, out dataOut);
                 pDataOUT = dataOut;
 
@@ -434,10 +434,10 @@ namespace KNmLivxdBD
         {
             try
             {
-                object[] dataIn1 = (object[])pArrPrograma;
-                object[] dataOut1;
-                com.BuscarPathProgramaArreglo(dataIn1, pStParams, pStTipUsua, pStCodUsua, out dataOut1);
-                pDataOUT = (object)dataOut1;
+                object[] dataIn = (object[])pArrPrograma;
+                object[] dataOut;
+                com.BuscarPathProgramaArreglo(dataIn, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (FaultException ex)
             {
@@ -465,8 +465,7 @@ namespace KNmLivxdBD
             try
             {
                 object[] dataIn = (object[])pDataIN;
-                Int32 result = com.GenerarRMT(dataIn);
-                return result;
+                return com.GenerarRMT(dataIn);
             }
             catch (FaultException ex)
             {
