@@ -70,7 +70,7 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -79,7 +79,7 @@ namespace KNmLivxdBD
                 else
                     return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -133,11 +133,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -170,11 +170,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -197,11 +197,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -224,11 +224,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -250,11 +250,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -386,7 +386,7 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
@@ -413,11 +413,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -443,11 +443,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -471,7 +471,7 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
@@ -499,11 +499,11 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 throw new COMException(this.Message);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 throw new COMException(this.Message);
             }
@@ -530,7 +530,7 @@ namespace KNmLivxdBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 object[] dataIn = (object[])pDataIN;
@@ -539,7 +539,7 @@ namespace KNmLivxdBD
                 pDataOUT = dataOut;
                 return result;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object[] dataIn = (object[])pDataIN;
